@@ -44,20 +44,17 @@ namespace CasperWizardNET
         /// </summary>
         private unsafe void CreateCasperOptions2(Wizard.CasperOptions2* pWizardOptions, CasperOptions2 pOptions)
         {
-            var bmp = default(Bitmap);
-
             if (pWizardOptions != null && pOptions != null)
             {
                 // The image is converted to a GDI bitmap handle. DestroyCasperOptions2 must later
                 // call DeleteObject on it, because GetHbitmap creates a new GDI object each time
                 // it is called.
-                bmp = (Bitmap)pOptions.hBitmap;
+                var bmp = (Bitmap)pOptions.hBitmap;
 
                 // With no image, hBitmap keeps whatever value the native structure already held.
                 if (bmp != null)
                 {
-                    var hBitmap = bmp.GetHbitmap();
-                    pWizardOptions->hBitmap = hBitmap.ToInt32();
+                    pWizardOptions->hBitmap = bmp.GetHbitmap().ToInt32();
                 }
 
                 pWizardOptions->bAcceptCreditCard = pOptions.bAcceptCreditCard ? 1 : 0;
@@ -67,7 +64,7 @@ namespace CasperWizardNET
                 pWizardOptions->bAcceptPayPal = pOptions.bAcceptPayPal ? 1 : 0;
                 pWizardOptions->bAcceptAMEX = pOptions.bAcceptAmericanExpress ? 1 : 0;
                 pWizardOptions->bSkipPurchaseSummary = pOptions.bSkipPurchaseSummary ? 1 : 0;
-                pWizardOptions->nFlags = (int)pOptions.nFlags;
+                pWizardOptions->nFlags = pOptions.nFlags;
                 // These fields are always set to zero here, whatever the managed options contain.
                 pWizardOptions->nUseFiles = 0;
                 pWizardOptions->nTimerInputDialog = 0;
@@ -337,7 +334,7 @@ namespace CasperWizardNET
         /// </summary>
         private unsafe sbyte* ToCharPointer(string strValue)
         {
-            sbyte* pRetVal = default(sbyte*);
+            sbyte* pRetVal = null;
             if (!string.IsNullOrEmpty(strValue))
             {
                 // Encoding.Default is the system ANSI code page, so characters outside it are
@@ -374,7 +371,7 @@ namespace CasperWizardNET
         {
             // Calling SuppressFinalize tells the runtime not to run a finalizer for this object
             // after Dispose.
-            System.GC.SuppressFinalize(this);
+            GC.SuppressFinalize(this);
         }
         #endregion
     }
