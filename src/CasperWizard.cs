@@ -361,8 +361,8 @@ namespace CasperWizardNET
 
         #region Destructor
         ///<summary>
-        ///Procedure    : ~CasperWizard() Destructor
-        ///Description  : Destructor
+        ///Procedure    : Dispose
+        ///Description  : Disposes the wizard; no finalizer runs for it afterwards
         ///Paramters    : None 
         ///Notes        : None
         ///Returns      : None
